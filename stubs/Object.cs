@@ -178,9 +178,10 @@ namespace UnityEngine
         double wakeAt;
         int frame;
 
-        internal bool Due => waitingFor is WaitForSecondsRealtime ? Engine.realtime >= wakeAt - Engine.Epsilon
-            : waitingFor is WaitForSeconds ? Engine.now >= wakeAt - Engine.Epsilon
-            : Engine.frame > frame;
+        internal bool Due => waitingFor is WaitForSeconds wait ? Clock(wait) >= wakeAt - Engine.Epsilon : Engine.frame > frame;
+
+        // Game time, or unscaled time for WaitForSecondsRealtime.
+        static double Clock(WaitForSeconds wait) => wait is WaitForSecondsRealtime ? Engine.realtime : Engine.now;
 
         // Runs the routine to its next yield, or ends it.
         internal void Next()
@@ -193,7 +194,7 @@ namespace UnityEngine
             waitingFor = routine.Current;
             frame = Engine.frame;
             if (waitingFor is WaitForSeconds wait)
-                wakeAt = (wait is WaitForSecondsRealtime ? Engine.realtime : Engine.now) + wait.seconds;
+                wakeAt = Clock(wait) + wait.seconds;
         }
     }
 
