@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 
 [RequireComponent(typeof(Collider2D))]
 public class BouncePad : MonoBehaviour
@@ -12,6 +13,9 @@ public class BouncePad : MonoBehaviour
     public bool addCameraShake = true;
     public float shakeIntensity = 0.1f;
     public float shakeDuration = 0.1f;
+
+    // Rotation settings of bodies that an earlier bounce still holds frozen
+    private readonly Dictionary<Rigidbody2D, bool> originalFreezeRotations = new Dictionary<Rigidbody2D, bool>();
     
     private void Awake()
     {
@@ -42,8 +46,9 @@ public class BouncePad : MonoBehaviour
         // Debug visualization of bounce direction
         Debug.DrawLine(transform.position, transform.position + (Vector3)bounceDir * 3f, Color.cyan, 0.5f);
         
-        // Store current rotation setting
-        bool originalFreezeRotation = rb.freezeRotation;
+        // Store current rotation setting, unless an earlier bounce still holds it frozen
+        originalFreezeRotations.TryAdd(rb, rb.freezeRotation);
+        bool originalFreezeRotation = originalFreezeRotations[rb];
         
         // Force rotation to be frozen during bounce to prevent spinning
         rb.freezeRotation = true;
@@ -74,6 +79,7 @@ public class BouncePad : MonoBehaviour
     private IEnumerator RestoreRotation(Rigidbody2D rb, bool originalSetting)
     {
         yield return new WaitForSeconds(0.2f);
+        originalFreezeRotations.Remove(rb);
         // The object may have been destroyed during the wait; Unity's null check covers that.
         if (rb != null)
         {

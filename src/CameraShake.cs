@@ -4,6 +4,9 @@ public class CameraShake : MonoBehaviour
 {
     public static CameraShake Instance;
 
+    private Vector3 originalPos;
+    private int shakesRunning;
+
     void Awake()
     {
         Instance = this;
@@ -16,9 +19,9 @@ public class CameraShake : MonoBehaviour
 
     private System.Collections.IEnumerator DoShake(float duration, float magnitude)
     {
-        // Overlapping shakes each capture the position at their start, so a second shake may
-        // restore an already offset position.
-        Vector3 originalPos = transform.localPosition;
+        // Overlapping shakes share the position from before the first; the last to end restores it.
+        if (shakesRunning++ == 0)
+            originalPos = transform.localPosition;
         float elapsed = 0f;
 
         while (elapsed < duration)
@@ -30,7 +33,8 @@ public class CameraShake : MonoBehaviour
             elapsed += Time.deltaTime;
             yield return null;
         }
-        // Snaps back once the duration ends so the offset never persists.
-        transform.localPosition = originalPos;
+        // Snaps back once the last shake ends so the offset never persists.
+        if (--shakesRunning == 0)
+            transform.localPosition = originalPos;
     }
 }

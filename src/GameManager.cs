@@ -44,8 +44,8 @@ public class GameManager : MonoBehaviour
 
     void Awake()
     {
-        // The first instance survives scene loads; copies placed in later scenes destroy
-        // themselves before subscribing to scene events.
+        // The first instance survives scene loads; copies placed in later scenes remove only this
+        // component, keeping children such as the winner panel, before subscribing to scene events.
         if (Instance == null)
         {
             Instance = this;
@@ -58,7 +58,7 @@ public class GameManager : MonoBehaviour
         }
         else if (Instance != this)
         {
-            Destroy(gameObject);
+            Destroy(this);
             return;
         }
 

@@ -90,8 +90,8 @@ public class GrowingLaser : MonoBehaviour
                 newScale.x = Mathf.Lerp(laserScale.x, 0, shrinkProgress);
                 transform.localScale = newScale;
                 
-                // Pulse the collider as well
-                col.size = new Vector2(1f, 1f * pulseValue);
+                // The collider pulses with the transform's scale, so its size stays one unit
+                col.size = new Vector2(1f, 1f);
             }
             
             yield return null;

@@ -64,7 +64,8 @@ public class PlayerScript : MonoBehaviour
         }
     }
 
-    void Update()
+    // Thrust is a continuous force, so it is added once per physics step, not once per frame.
+    void FixedUpdate()
     {
         if (!isAlive) return;
 

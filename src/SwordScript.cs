@@ -25,6 +25,10 @@ public class SwordScript : MonoBehaviour
                 return;
 
             lastClashTime = Time.time;
+            // The other sword gets the same event; starting its cooldown too handles the clash once.
+            SwordScript otherSword = other.GetComponent<SwordScript>();
+            if (otherSword != null)
+                otherSword.lastClashTime = Time.time;
 
             // Get both players' PlayerScript
             PlayerScript thisPlayer = GetComponentInParent<PlayerScript>();

@@ -14,17 +14,24 @@ namespace UnityEngine
         public float drag;
         public bool freezeRotation;
         public bool isKinematic;
+        Vector2 force;
 
-        // The mass is 1; a kinematic body takes no force.
+        // The mass is 1; a kinematic body takes no force. An impulse acts at once, a force over the
+        // next physics step.
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
-            if (!isKinematic)
-                velocity += mode == ForceMode2D.Impulse ? force : force * Time.deltaTime;
+            if (isKinematic)
+                return;
+            if (mode == ForceMode2D.Impulse)
+                velocity += force;
+            else
+                this.force += force;
         }
 
         internal void Move()
         {
-            velocity *= 1f / (1f + drag * Time.deltaTime);
+            velocity = (velocity + force * Time.deltaTime) * (1f / (1f + drag * Time.deltaTime));
+            force = Vector2.zero;
             transform.position += (Vector3)(velocity * Time.deltaTime);
         }
     }

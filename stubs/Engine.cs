@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static int? pendingLoad;
         internal static bool building;
         internal static int frame;
-        internal static double now, realtime;
+        internal static double now, realtime, fixedNow;
 
         static Engine() => Reset();
 
@@ -38,7 +38,7 @@ namespace UnityEngine
             dontDestroy = new Scene { name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
             pendingLoad = null;
             frame = 0;
-            now = realtime = 0;
+            now = realtime = fixedNow = 0;
             Time.deltaTime = 0;
             Time.timeScale = 1;
             SceneManager.sceneLoaded = null;
@@ -78,8 +78,18 @@ namespace UnityEngine
                     behaviour.started = true;
                     behaviour.Call("Start");
                 }
-            foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
-                body.Move();
+            // Physics runs in fixed steps of game time, however long the frame; meanwhile
+            // Time.deltaTime reads the step.
+            float frameTime = Time.deltaTime;
+            for (Time.deltaTime = Time.fixedDeltaTime; fixedNow + Time.fixedDeltaTime <= now + Epsilon; fixedNow += Time.fixedDeltaTime)
+            {
+                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
+                    if (behaviour.started && behaviour.isActiveAndEnabled)
+                        behaviour.Call("FixedUpdate");
+                foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
+                    body.Move();
+            }
+            Time.deltaTime = frameTime;
             foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
                 if (behaviour.started && behaviour.isActiveAndEnabled)
                     behaviour.Call("Update");
@@ -168,8 +178,22 @@ namespace UnityEngine
             foreach (var destroy in destroys.Where(d => d.due <= now + Epsilon).ToArray())
             {
                 destroys.Remove(destroy);
-                DestroyNow((GameObject)destroy.obj);
+                if (destroy.obj is GameObject go)
+                    DestroyNow(go);
+                else
+                    DestroyNow((Component)destroy.obj);
             }
+        }
+
+        // A component alone leaves its object, which stays.
+        static void DestroyNow(Component component)
+        {
+            if (!component)
+                return;
+            if (component is MonoBehaviour behaviour && behaviour.awoken)
+                behaviour.Call("OnDestroy");
+            component.gameObject.components.Remove(component);
+            component.destroyed = true;
         }
 
         // Takes the children with it and calls OnDestroy.
@@ -229,6 +253,7 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float time => (float)Engine.now;
         public static float timeScale = 1f;
+        public static float fixedDeltaTime = 0.02f;
     }
 
     public enum KeyCode { Space, Return, Tab, Backspace }

@@ -62,10 +62,18 @@ public class GameTests
     {
         Example.Play(0.5f);
         Assert.Equal(new[] { true, false, true, false }, new[] { 1, 2, 3, 4 }.Select(id => Player(id).transform.up.x < -0.5f));
-        Example.Play(3, KeyCode.Space);
+        Example.Play(4, KeyCode.Space);
         Assert.True(Near(-Player(1).transform.up * 5, Body("P1").velocity));
         Assert.Equal(new[] { true, true, true, true },
             new[] { 1, 2, 3, 4 }.Select(id => Player(id).GetComponent<SpriteRenderer>().sprite.name == "Player" + id));
+
+        // The same thrust at four times the frame rate gives the same speed.
+        Engine.Hold(KeyCode.Return);
+        for (int frame = 0; frame < 40; frame++)
+            Engine.Step(0.005f);
+        float speed = Body("P2").velocity.magnitude;
+        Example.Play(0.2f, KeyCode.Backspace);
+        Assert.Equal(speed, Body("P4").velocity.magnitude, 3);
     }
 
     [Fact]
