@@ -83,16 +83,12 @@ namespace UnityEngine
             float frameTime = Time.deltaTime;
             for (Time.deltaTime = Time.fixedDeltaTime; fixedNow + Time.fixedDeltaTime <= now + Epsilon; fixedNow += Time.fixedDeltaTime)
             {
-                foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
-                    if (behaviour.started && behaviour.isActiveAndEnabled)
-                        behaviour.Call("FixedUpdate");
+                CallStarted("FixedUpdate");
                 foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
                     body.Move();
             }
             Time.deltaTime = frameTime;
-            foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
-                if (behaviour.started && behaviour.isActiveAndEnabled)
-                    behaviour.Call("Update");
+            CallStarted("Update");
             foreach (var coroutine in coroutines.ToArray())
                 if (!coroutine.owner)
                     coroutines.Remove(coroutine);
@@ -111,6 +107,14 @@ namespace UnityEngine
                 Load(index);
                 FlushDestroys();
             }
+        }
+
+        // Sends a per-frame message to every started, active and enabled behaviour.
+        static void CallStarted(string message)
+        {
+            foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
+                if (behaviour.started && behaviour.isActiveAndEnabled)
+                    behaviour.Call(message);
         }
 
         internal static GameObject[] Found(bool includeInactive) =>
