@@ -1,4 +1,3 @@
-using static UnityEngine.Object;
 using UnityEngine;
 using TMPro;
 

@@ -1,5 +1,4 @@
 using static UnityEngine.SceneManagement.SceneManager;
-using static UnityEngine.Object;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
