@@ -66,7 +66,7 @@ public class LaserManager : MonoBehaviour
             if (laserScript != null)
                 laserScript.Init(fire, target);
             else
-                Debug.LogError("Laser prefab is missing LaserBeam script!");
+                Debug.LogError("Laser prefab is missing GrowingLaser script!");
 
             // The beam is destroyed after laserDuration regardless of how GrowingLaser animates,
             // so its growth must finish within that time.
