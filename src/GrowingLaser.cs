@@ -89,9 +89,6 @@ public class GrowingLaser : MonoBehaviour
                 float shrinkProgress = fadeProgress * fadeProgress; // Quadratic ease in
                 newScale.x = Mathf.Lerp(laserScale.x, 0, shrinkProgress);
                 transform.localScale = newScale;
-                
-                // The collider pulses with the transform's scale, so its size stays one unit
-                col.size = new Vector2(1f, 1f);
             }
             
             yield return null;
